@@ -1,0 +1,5 @@
+namespace galvevik.device.reg.aadhaar.data
+{
+    using System.ServiceModel;
+    using System.ServiceModel.Web;
+}

@@ -235,5 +235,5 @@ namespace galvevik.device.reg.aadhaar.framework
     /// Member names are lowercase so that ToString or Enum.Parse can match them against lowercase
     /// command text.
     /// </summary>
-    public enum ExeCommands { none, pubtoreg, fwupd, fwupdm, err, info, fwupdready, userinfo, deviceinfo }
+    public enum ExeCommands { none, pubtoreg, fwupd, fwupdm, err, info, fwupdready, userinfo, deviceinfo, mess }
 }

@@ -450,7 +450,7 @@ namespace galvevik.device.reg.aadhaar.scanner
         }
         /// <summary>
         /// The certificate text comes back through a 2,000,000-byte unmanaged buffer. The finally
-        /// block frees it on every exit path: the early return, a normal finish, or an exception.
+        /// block frees it on every exit path: a normal finish or an exception.
         /// </summary>
         public static int GetPubKey(ref String PubCert)
         {
@@ -463,18 +463,16 @@ namespace galvevik.device.reg.aadhaar.scanner
             {
                 if (IntPtr.Size == 8)
                 {
-                    // The finally block still runs after this return, so the buffer is freed
-                    // before control goes back to the caller.
-                    return (Dll64.GetPubKey(PubCert_ptr, ref PubCert_Len));
+                    ret = Dll64.GetPubKey(PubCert_ptr, ref PubCert_Len);
                 }
                 else
                 {
                     ret = Dll.GetPubKey(PubCert_ptr, ref PubCert_Len);
-                    // PtrToStringAnsi reads up to the first null byte, so the library must
-                    // null-terminate the text inside the buffer. Trim removes surrounding
-                    // whitespace.
-                    PubCert = Marshal.PtrToStringAnsi(PubCert_ptr).Trim();
                 }
+                // Both branches read the text. PtrToStringAnsi reads up to the first null byte, so
+                // the library must null-terminate the text inside the buffer. Trim removes
+                // surrounding whitespace.
+                PubCert = Marshal.PtrToStringAnsi(PubCert_ptr).Trim();
             }
             catch (Exception ex){
                 // The full exception text is logged under the declaring type and method name. The

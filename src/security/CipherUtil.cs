@@ -267,7 +267,13 @@ namespace galvevik.device.reg.aadhaar.security
                 catch (Exception) { }
 
 
-                x509alias.PrivateKey = Org.BouncyCastle.Security.DotNetUtilities.ToRSA(rsaparams);
+                // The key is attached through a PKCS#12 store, as Mono cannot set PrivateKey.
+                Pkcs12Store pkcs12Store = new Pkcs12StoreBuilder().Build();
+                pkcs12Store.SetKeyEntry("ssl", new AsymmetricKeyEntry(issuerKeyPair.Private), new X509CertificateEntry[] { new X509CertificateEntry(cert) });
+                MemoryStream pfxStream = new MemoryStream();
+                string pfxPassword = General.GetRandomKey(16);
+                pkcs12Store.Save(pfxStream, pfxPassword.ToCharArray(), random);
+                x509alias = new X509Certificate2(pfxStream.ToArray(), pfxPassword, X509KeyStorageFlags.Exportable);
                 RSACryptoServiceProvider rsaProvider = (RSACryptoServiceProvider)x509alias.PrivateKey;
 
                 MemoryStream memStr = new MemoryStream();

@@ -138,6 +138,10 @@ namespace galvevik.device.reg.aadhaar.service
                         int response = Ps.ParseAndValidateRequest();
                         if (response != 0)
                         {
+                            if (response == 1)
+                            {
+                                httpsServer.handleOtherRequest(Ps);
+                            }
                             return;
                         }
                     }

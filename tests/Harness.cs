@@ -52,7 +52,10 @@ namespace galvevik.device.reg.aadhaar.tests
             while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("Listening"))
             {
             }
-            Assert.True(line != null, "management server did not start: " + server.StandardError.ReadToEnd());
+            if (line == null)
+            {
+                throw new InvalidOperationException("management server did not start: " + server.StandardError.ReadToEnd());
+            }
             return server;
         }
 
@@ -190,7 +193,9 @@ namespace galvevik.device.reg.aadhaar.tests
 
         public static XElement Body(string response)
         {
-            return XElement.Parse(response.Substring(response.IndexOf("\r\n\r\n") + 4).Trim());
+            // The program ends its header lines with Environment.NewLine, "\n" under Mono.
+            string normal = response.Replace("\r\n", "\n");
+            return XElement.Parse(normal.Substring(normal.IndexOf("\n\n") + 2).Trim());
         }
 
         public void Dispose()

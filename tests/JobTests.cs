@@ -12,6 +12,8 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using galvevik.loger;
+using galvevik.device.reg.aadhaar.common;
+using galvevik.device.reg.aadhaar.communication;
 using Xunit;
 
 namespace galvevik.device.reg.aadhaar.tests
@@ -45,6 +47,7 @@ namespace galvevik.device.reg.aadhaar.tests
         {
             string data = Harness.NewDir("mgmt");
             Process server = Harness.StartServer(data);
+            General.SetSysPolicy(new SysPolicy() { dkv = "90" });
             try
             {
                 using (RdService rd = new RdService("3100002"))
@@ -58,7 +61,7 @@ namespace galvevik.device.reg.aadhaar.tests
                     Assert.Equal("GALVEVIK.WIN.001", (string)info.Attribute("rdsId"));
                     Assert.Equal("MFS100", (string)info.Attribute("mi"));
                     X509Certificate2 deviceCert = new X509Certificate2(Convert.FromBase64String((string)info.Attribute("mc")));
-                    Assert.InRange((deviceCert.NotAfter - deviceCert.NotBefore).TotalMinutes, 1439, 1441);
+                    Assert.Equal(90, (deviceCert.NotAfter - deviceCert.NotBefore).TotalMinutes);
                     Assert.Equal("3100002", info.Descendants("Param").Single(n => (string)n.Attribute("name") == "srno").Attribute("value").Value);
                 }
             }
@@ -121,7 +124,7 @@ namespace galvevik.device.reg.aadhaar.tests
         }
 
         [Fact]
-        public void CaptureWithNoFingerTimesOutAndRefusesASecondCapture()
+        public async Task CaptureWithNoFingerTimesOutAndRefusesASecondCapture()
         {
             string data = Harness.NewDir("mgmt");
             Process server = Harness.StartServer(data);
@@ -132,7 +135,7 @@ namespace galvevik.device.reg.aadhaar.tests
                     Task<string> first = Task.Run(() => rd.Send("CAPTURE", "/rd/capture", "<PidOptions ver=\"1.0\"><Opts fCount=\"1\" pidVer=\"2.0\" timeout=\"3000\"/></PidOptions>"));
                     System.Threading.Thread.Sleep(1000);
                     Assert.Equal("710", (string)RdService.Body(rd.Send("CAPTURE", "/rd/capture", CaptureP2)).Element("Resp").Attribute("errCode"));
-                    Assert.Equal("700", (string)RdService.Body(first.Result).Element("Resp").Attribute("errCode"));
+                    Assert.Equal("700", (string)RdService.Body(await first).Element("Resp").Attribute("errCode"));
                     Assert.Equal("READY", (string)RdService.Body(rd.Send("RDSERVICE", "/")).Attribute("status"));
                 }
             }

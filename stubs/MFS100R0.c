@@ -24,6 +24,7 @@
 #include <sys/stat.h>
 #include <time.h>
 #include <unistd.h>
+#include "stub_common.h"
 
 #define W 300                 /* sensor width in pixels (a multiple of 4: BMP rows need no padding) */
 #define H 400                 /* sensor height in pixels */
@@ -40,14 +41,6 @@
 #ifndef M_PI
 #define M_PI 3.14159265358979323846
 #endif
-
-static int env_is_zero(const char *name)
-{
-    const char *v = getenv(name);
-    return v != NULL && strcmp(v, "0") == 0;
-}
-
-static int connected(void) { return !env_is_zero("MFS100_CONNECTED"); }
 
 /* ---- small PRNG (xorshift64*), seeded from the clock, the pid and a call counter ---- */
 static uint64_t rng_next(uint64_t *s)
@@ -301,29 +294,6 @@ int MFS100ExtractISOImage(unsigned char *raw, unsigned char *isoImage, int *isoI
     return E_SUCCESS;
 }
 
-/* mkdir -p */
-static int make_dirs(const char *path)
-{
-    char tmp[4096];
-    if (strlen(path) >= sizeof tmp) return -1;
-    strcpy(tmp, path);
-    for (char *p = tmp + 1; *p; p++) {
-        if (*p != '/') continue;
-        *p = '\0';
-        if (mkdir(tmp, 0700) != 0 && errno != EEXIST) return -1;
-        *p = '/';
-    }
-    return (mkdir(tmp, 0700) != 0 && errno != EEXIST) ? -1 : 0;
-}
-
-static void stub_dir(char *out, size_t n)
-{
-    const char *d = getenv("MFS100_STUB_DIR");
-    if (d && *d) { snprintf(out, n, "%s", d); return; }
-    const char *home = getenv("HOME");
-    snprintf(out, n, "%s/.mfs100-stub", home && *home ? home : "/tmp");
-}
-
 int MFS100R0SetRegParam(char *uuid, int level)
 {
     if (!uuid) return E_NULLPARAM;
@@ -331,16 +301,10 @@ int MFS100R0SetRegParam(char *uuid, int level)
     if (level != 0 && level != 1) return E_INVALIDPARAM;
     for (int i = 0; i < 36; i++)
         if (!isgraph((unsigned char)uuid[i])) return E_INVALIDPARAM;
-    char dir[3072], serial[32], path[4096];
-    const char *env = getenv("MFS100_SERIAL");
-    size_t k = 0;
-    for (const char *p = env ? env : ""; *p && k < sizeof serial - 1; p++)
-        if (isdigit((unsigned char)*p)) serial[k++] = *p;
-    serial[k] = '\0';
-    if (k == 0) strcpy(serial, "2216123");
-    stub_dir(dir, sizeof dir);
-    if (make_dirs(dir) != 0) return E_MEMORY_WRITE_FAILED;
-    snprintf(path, sizeof path, "%s/regparam-%s.txt", dir, serial);
+    char serial[32], name[64], path[4096];
+    serial_digits(serial, sizeof serial);
+    snprintf(name, sizeof name, "regparam-%s.txt", serial);
+    if (stub_file(path, sizeof path, name) != 0) return E_MEMORY_WRITE_FAILED;
     FILE *fp = fopen(path, "w");
     if (!fp) return E_MEMORY_WRITE_FAILED;
     int ok = fprintf(fp, "%.36s %d\n", uuid, level) > 0;

@@ -37,6 +37,7 @@
 #include <openssl/rand.h>
 #include <openssl/x509.h>
 #include <openssl/x509v3.h>
+#include "stub_common.h"
 
 #define E_SUCCESS 0
 #define E_NO_DEVICE (-1307)
@@ -64,55 +65,12 @@ struct SystemInformation {   /* NativeMethods.SystemInformation, Pack = 1, 368 b
 };
 #pragma pack(pop)
 
-static const char *env_or(const char *name, const char *def)
-{
-    const char *v = getenv(name);
-    return v && *v ? v : def;
-}
-
-static int connected(void)
-{
-    const char *v = getenv("MFS100_CONNECTED");
-    return !(v && strcmp(v, "0") == 0);
-}
-
-/* mkdir -p */
-static int make_dirs(const char *path)
-{
-    char tmp[4096];
-    if (strlen(path) >= sizeof tmp) return -1;
-    strcpy(tmp, path);
-    for (char *p = tmp + 1; *p; p++) {
-        if (*p != '/') continue;
-        *p = '\0';
-        if (mkdir(tmp, 0700) != 0 && errno != EEXIST) return -1;
-        *p = '/';
-    }
-    return (mkdir(tmp, 0700) != 0 && errno != EEXIST) ? -1 : 0;
-}
-
-/* Store path; creates the folder. Returns 0 or -1. */
-static int store_path(char *out, size_t n)
-{
-    char dir[3072];
-    const char *d = getenv("MFS100_STUB_DIR");
-    if (d && *d) snprintf(dir, sizeof dir, "%s", d);
-    else snprintf(dir, sizeof dir, "%s/.mfs100-stub", env_or("HOME", "/tmp"));
-    if (make_dirs(dir) != 0) return -1;
-    snprintf(out, n, "%s/keystore.p12", dir);
-    return 0;
-}
-
 int InitScanner(char *serial, char *make, char *model, char *pcbNo, char *fw)
 {
     if (!serial || !make || !model || !pcbNo || !fw) return E_NULLPARAM;
     if (!connected()) return E_NO_DEVICE;
     char digits[10];
-    size_t k = 0;
-    for (const char *p = env_or("MFS100_SERIAL", ""); *p && k < sizeof digits - 1; p++)
-        if (isdigit((unsigned char)*p)) digits[k++] = *p;
-    digits[k] = '\0';
-    if (k == 0) strcpy(digits, "2216123");
+    serial_digits(digits, sizeof digits);
     memset(serial, 0, 10); memset(make, 0, 10); memset(model, 0, 10); memset(pcbNo, 0, 20); memset(fw, 0, 12);
     snprintf(serial, 10, "%s", digits);
     snprintf(make, 10, "%s", env_or("MFS100_MAKE", "GALVEVIK"));
@@ -235,7 +193,7 @@ static int load_store(EVP_PKEY **key, X509 **cert)
 {
     char path[4096];
     *key = NULL; *cert = NULL;
-    if (store_path(path, sizeof path) != 0) return E_OPENING_PKCS12_CERT_FILE;
+    if (stub_file(path, sizeof path, "keystore.p12") != 0) return E_OPENING_PKCS12_CERT_FILE;
     FILE *fp = fopen(path, "rb");
     if (!fp) return E_OPENING_PKCS12_CERT_FILE;
     PKCS12 *p12 = d2i_PKCS12_fp(fp, NULL);
@@ -252,7 +210,7 @@ static int load_store(EVP_PKEY **key, X509 **cert)
 static int save_store(EVP_PKEY *key, X509 *cert)
 {
     char path[4096], tmp[4200];
-    if (store_path(path, sizeof path) != 0) return E_WRITING_PKCS12_CERT;
+    if (stub_file(path, sizeof path, "keystore.p12") != 0) return E_WRITING_PKCS12_CERT;
     PKCS12 *p12 = PKCS12_create(STORE_PASS, "MFS100 device key", key, cert, NULL, 0, 0, 0, 0, 0);
     if (!p12) return E_CREATING_PKCS12_STRUCTURE;
     snprintf(tmp, sizeof tmp, "%s.tmp%ld", path, (long)getpid());

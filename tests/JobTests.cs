@@ -218,7 +218,7 @@ namespace galvevik.device.reg.aadhaar.tests
                 string[] row = File.ReadAllLines(Path.Combine(data, "devices.txt")).Single(n => n.StartsWith(serial)).Split('\t');
                 Assert.Equal("1", row[4]);
                 Assert.Contains(row[1] + " 1", File.ReadAllText(Path.Combine(stub, "regparam-" + serial + ".txt")));
-                Assert.Contains(row[1], File.ReadAllText(Path.Combine(LogWriter.LogFolder, "DeviceSettingdcl.xml")));
+                Assert.Contains(row[1], File.ReadAllText(Path.Combine(LogWriter.AppDataFolder, "DeviceSettingdcl.xml")));
 
                 Process again = Harness.Start("mono", "Security.exe pubtoreg", env);
                 Assert.Contains("pubtoreg: -4006", again.StandardOutput.ReadToEnd());
@@ -239,7 +239,7 @@ namespace galvevik.device.reg.aadhaar.tests
             string data = Harness.NewDir("mgmt");
             Directory.CreateDirectory(Path.Combine(data, "updates", "9.9.9.9"));
             File.WriteAllText(Path.Combine(data, "updates", "9.9.9.9", "notes.txt"), "version 9.9.9.9");
-            string tmp = Path.Combine(LogWriter.LogFolder, "tmp", "notes.txt");
+            string tmp = Path.Combine(LogWriter.AppDataFolder, "tmp", "notes.txt");
             File.Delete(tmp);
             Process server = Harness.StartServer(data);
             try

@@ -11,8 +11,8 @@ namespace galvevik.loger
     public static class LogWriter
     {
         private static readonly object _lock = new object();
-        public static readonly string LogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "galvevik", "crd");
-        public static readonly string LogFile = Path.Combine(LogFolder, "GALVEVIK_RDService.log");
+        public static readonly string AppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "galvevik", "crd");
+        public static readonly string LogFile = Path.Combine(AppDataFolder, "GALVEVIK_RDService.log");
 
         public static void Write_GALVEVIK_RDService(string message)
         {
@@ -20,7 +20,7 @@ namespace galvevik.loger
             {
                 lock (_lock)
                 {
-                    Directory.CreateDirectory(LogFolder);
+                    Directory.CreateDirectory(AppDataFolder);
                     File.AppendAllText(LogFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine);
                 }
             }

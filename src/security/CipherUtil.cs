@@ -269,7 +269,7 @@ namespace galvevik.device.reg.aadhaar.security
 
                 // The key is attached through a PKCS#12 store, as Mono cannot set PrivateKey.
                 Pkcs12Store pkcs12Store = new Pkcs12StoreBuilder().Build();
-                pkcs12Store.SetKeyEntry("ssl", new AsymmetricKeyEntry(issuerKeyPair.Private), new X509CertificateEntry[] { new X509CertificateEntry(cert) });
+                pkcs12Store.SetKeyEntry("ssl", new AsymmetricKeyEntry(rsaparams), new X509CertificateEntry[] { new X509CertificateEntry(cert) });
                 MemoryStream pfxStream = new MemoryStream();
                 string pfxPassword = General.GetRandomKey(16);
                 pkcs12Store.Save(pfxStream, pfxPassword.ToCharArray(), random);

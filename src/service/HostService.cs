@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using galvevik.loger;
 using galvevik.device.reg.aadhaar.common;
 using galvevik.device.reg.aadhaar.communication;
+using galvevik.device.reg.aadhaar.framework;
 using galvevik.device.reg.aadhaar.session;
 
 namespace galvevik.device.reg.aadhaar.service
@@ -55,13 +56,13 @@ namespace galvevik.device.reg.aadhaar.service
                     return;
                 }
 
-                string appTmpPath = Path.Combine(LogWriter.LogFolder, "tmp");
+                string appTmpPath = Path.Combine(LogWriter.AppDataFolder, "tmp");
                 Directory.CreateDirectory(appTmpPath);
                 foreach (LFile file in verGetRes.LFiles.lFile)
                 {
                     File.WriteAllBytes(Path.Combine(appTmpPath, Path.GetFileName(file.Fn)), Convert.FromBase64String(file.Fb));
                 }
-                General.CallExeNew(framework.ExeCommands.info, "", new string[] { "Update " + verChkRes.LFiles.CurrRdsVer + " downloaded to " + appTmpPath });
+                General.CallExeNew(ExeCommands.info, "", new string[] { "Update " + verChkRes.LFiles.CurrRdsVer + " downloaded to " + appTmpPath });
             }
             catch (Exception ex)
             {

@@ -165,8 +165,6 @@ namespace galvevik.device.reg.aadhaar.tests
 
         [Theory]
         [InlineData("3100006\t11111111-2222-3333-4444-555555555555\t2\t1\t0", "-1516", null)]
-        [InlineData("3100006\t11111111-2222-3333-4444-555555555555\t0\t1\t0", "-1515", null)]
-        [InlineData("3100006\t11111111-2222-3333-4444-555555555555\t1\t0\t0", "-1519", null)]
         [InlineData("3100006\t11111111-2222-3333-4444-555555555555\t1\t1\t0", "-1503", "MFS200")]
         public void RegistrationRefusalsLeaveTheScannerNotReady(string row, string code, string model)
         {

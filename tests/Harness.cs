@@ -128,7 +128,7 @@ namespace galvevik.device.reg.aadhaar.tests
             }
         }
 
-        public static byte[] DecryptGcm(byte[] sessionKey, string data, string ts)
+        public static byte[] DecryptGcm(byte[] sessionKey, byte[] input, string ts)
         {
             byte[] tsBytes = Encoding.UTF8.GetBytes(ts);
             byte[] nonce = new byte[12];
@@ -137,7 +137,6 @@ namespace galvevik.device.reg.aadhaar.tests
             Array.Copy(tsBytes, tsBytes.Length - 16, aad, 0, 16);
             GcmBlockCipher gcm = new GcmBlockCipher(new AesEngine());
             gcm.Init(false, new AeadParameters(new KeyParameter(sessionKey), 128, nonce, aad));
-            byte[] input = Convert.FromBase64String(data);
             byte[] output = new byte[gcm.GetOutputSize(input.Length)];
             int length = gcm.ProcessBytes(input, 0, input.Length, output, 0);
             gcm.DoFinal(output, length);

@@ -88,21 +88,10 @@ namespace galvevik.device.reg.aadhaar.tests
                     Assert.Equal(uc.NotAfter.ToString("yyyyMMdd"), (string)pidData.Element("Skey").Attribute("ci"));
 
                     byte[] sessionKey = Harness.DecryptSkey(data, "P", pidData.Element("Skey").Value);
-                    string ts = null;
-                    byte[] pidBytes = null;
-                    // The ts is inside the encrypted block; the second it was taken is tried back
-                    // from now.
-                    for (int back = 0; back < 30 && pidBytes == null; back++)
-                    {
-                        try
-                        {
-                            ts = DateTime.Now.AddSeconds(-back).ToString("yyyy-MM-ddTHH:mm:ss");
-                            pidBytes = Harness.DecryptGcm(sessionKey, pidData.Element("Data").Value, ts);
-                        }
-                        catch (Org.BouncyCastle.Crypto.InvalidCipherTextException)
-                        {
-                        }
-                    }
+                    // Data is the 19-byte ts in the clear, then the GCM output under that ts.
+                    byte[] block = Convert.FromBase64String(pidData.Element("Data").Value);
+                    string ts = Encoding.UTF8.GetString(block, 0, 19);
+                    byte[] pidBytes = Harness.DecryptGcm(sessionKey, block.Skip(19).ToArray(), ts);
                     XElement pid = XElement.Parse(Encoding.UTF8.GetString(pidBytes));
                     Assert.Equal(ts, (string)pid.Attribute("ts"));
                     Assert.Equal(new[] { "LEFT_INDEX", "RIGHT_INDEX" }, pid.Element("Bios").Elements("Bio").Select(n => (string)n.Attribute("posh")));
@@ -110,7 +99,7 @@ namespace galvevik.device.reg.aadhaar.tests
                     Assert.Equal("FMR", Encoding.ASCII.GetString(template, 0, 3));
                     Assert.Equal("123456", (string)pid.Element("Pv").Attribute("otp"));
                     Assert.Equal("Asha", (string)pid.Element("Demo").Element("Pi").Attribute("name"));
-                    Assert.Equal(new SHA256Managed().ComputeHash(pidBytes), Harness.DecryptGcm(sessionKey, pidData.Element("Hmac").Value, ts));
+                    Assert.Equal(new SHA256Managed().ComputeHash(pidBytes), Harness.DecryptGcm(sessionKey, Convert.FromBase64String(pidData.Element("Hmac").Value), ts));
 
                     XElement fir = RdService.Body(rd.Send("CAPTURE", "/rd/capture", "<PidOptions ver=\"1.0\"><Opts fCount=\"1\" fType=\"1\" pidVer=\"2.0\" env=\"PP\"/></PidOptions>"));
                     Assert.Equal("0", (string)fir.Element("Resp").Attribute("errCode"));

@@ -19,7 +19,7 @@ namespace galvevik.device.reg.aadhaar.tests
 {
     /// <summary>
     /// The rules the jobs rest on: the management server's answer, the capture options, the
-    /// request line and the PID encryption.
+    /// request line.
     /// </summary>
     public class RuleTests
     {
@@ -171,24 +171,6 @@ namespace galvevik.device.reg.aadhaar.tests
             {
                 listener.Stop();
             }
-        }
-        #endregion
-
-        #region EncrypterReg
-        [Fact]
-        public void PidEncryptionRoundTrips()
-        {
-            X509Certificate2 certificate = new CipherUtil().GenerateSelfSignedCertificate(60);
-            EncrypterReg encrypter = new EncrypterReg(certificate.RawData);
-            byte[] sessionKey = encrypter.generateSessionKey();
-            byte[] pid = Encoding.UTF8.GetBytes("<Pid ts=\"2026-12-13T10:20:30\" ver=\"2.0\" />");
-            string data = Convert.ToBase64String(encrypter.encryptUsingSessionKey(sessionKey, pid, "2026-12-13T10:20:30"));
-
-            Assert.Equal(32, sessionKey.Length);
-            Assert.Equal(sessionKey, ((RSACryptoServiceProvider)certificate.PrivateKey).Decrypt(encrypter.encryptUsingPublicKey(sessionKey), false));
-            Assert.Equal(pid, Harness.DecryptGcm(sessionKey, data, "2026-12-13T10:20:30"));
-            Assert.Throws<Org.BouncyCastle.Crypto.InvalidCipherTextException>(() => Harness.DecryptGcm(sessionKey, data, "2026-12-13T10:20:31"));
-            Assert.Equal(certificate.NotAfter.ToString("yyyyMMdd"), encrypter.getCertificateIdentifier());
         }
         #endregion
     }

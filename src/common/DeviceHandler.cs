@@ -333,7 +333,9 @@ namespace galvevik.device.reg.aadhaar.common
                 EncrypterReg encrypter = new EncrypterReg(platForm.uPub);
                 byte[] sessionKey = encrypter.generateSessionKey();
                 byte[] pidBytes = Encoding.UTF8.GetBytes(pidXml);
-                pidData.Data = new Data() { type = DataType.X.ToString(), value = Convert.ToBase64String(encrypter.encryptUsingSessionKey(sessionKey, pidBytes, pid.ts)) };
+                // The receiver needs the ts for the nonce and associated data: Data carries it in the clear in front of the GCM output.
+                byte[] encrypted = encrypter.encryptUsingSessionKey(sessionKey, pidBytes, pid.ts);
+                pidData.Data = new Data() { type = DataType.X.ToString(), value = Convert.ToBase64String(Encoding.UTF8.GetBytes(pid.ts).Concat(encrypted).ToArray()) };
                 pidData.Hmac = new Hmac() { value = Convert.ToBase64String(encrypter.encryptUsingSessionKey(sessionKey, encrypter.generateSha256Hash(pidBytes), pid.ts)) };
                 pidData.Skey = new Skey() { ci = encrypter.getCertificateIdentifier(), value = Convert.ToBase64String(encrypter.encryptUsingPublicKey(sessionKey)) };
             }

@@ -139,15 +139,20 @@ namespace galvevik.device.reg.aadhaar.tests
         {
             using (RdService rd = new RdService("3100005"))
             {
-                using (TcpClient client = new TcpClient("127.0.0.1", rd.Port))
-                using (SslStream ssl = new SslStream(client.GetStream(), false, (a, b, c, d) => true))
+                // The second client ends its side before the blank line that closes the headers.
+                foreach (string head in new[] { "RDSERVICE / HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n", "RDSERVICE / HTTP/1.1\r\nHost: 127.0.0.1\r\n" })
                 {
-                    ssl.AuthenticateAsClient("127.0.0.1", null, SslProtocols.Tls, false);
-                    byte[] request = Encoding.ASCII.GetBytes("RDSERVICE / HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
-                    ssl.Write(request, 0, request.Length);
-                    string response = new StreamReader(ssl).ReadToEnd();
-                    Assert.StartsWith("HTTP/1.1 200 OK", response);
-                    Assert.Contains("Secure Galvevik Authentication Vendor Device Manager", response);
+                    using (TcpClient client = new TcpClient("127.0.0.1", rd.Port) { ReceiveTimeout = 10000 })
+                    using (SslStream ssl = new SslStream(client.GetStream(), false, (a, b, c, d) => true))
+                    {
+                        ssl.AuthenticateAsClient("127.0.0.1", null, SslProtocols.Tls12, false);
+                        byte[] request = Encoding.ASCII.GetBytes(head);
+                        ssl.Write(request, 0, request.Length);
+                        client.Client.Shutdown(SocketShutdown.Send);
+                        string response = new StreamReader(ssl).ReadToEnd();
+                        Assert.StartsWith("HTTP/1.1 200 OK", response);
+                        Assert.Contains("Secure Galvevik Authentication Vendor Device Manager", response);
+                    }
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using galvevik.device.reg.aadhaar.common;
 using galvevik.device.reg.aadhaar.communication;
@@ -150,7 +151,9 @@ namespace galvevik.device.reg.aadhaar.tests
         [InlineData("RDSERVICE / HTTP/1.0\r\n\r\n", "OTHER", null)]
         [InlineData("RDSERVICE /\r\n\r\n", "none", null)]
         [InlineData("RDSERVICE / HTTP/1.1\r\nbad header\r\n\r\n", "none", null)]
-        public void RequestLineChoosesTheHandler(string request, string called, string body)
+        [InlineData("RDSERVICE / HTTP/1.1\r\nHost: x\r\n", "GET RDSERVICE", null)]
+        [InlineData("RDSERV", "none", null)]
+        public async Task RequestLineChoosesTheHandler(string request, string called, string body)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -160,8 +163,12 @@ namespace galvevik.device.reg.aadhaar.tests
                 {
                     byte[] bytes = Encoding.ASCII.GetBytes(request);
                     client.GetStream().Write(bytes, 0, bytes.Length);
+                    // The client sends nothing more: the request ends where its bytes end.
+                    client.Client.Shutdown(SocketShutdown.Send);
                     RecordingServer server = new RecordingServer();
-                    new HttpProcessor(listener.AcceptTcpClient(), server).process();
+                    HttpProcessor processor = new HttpProcessor(listener.AcceptTcpClient(), server);
+                    Task work = Task.Run(() => processor.process());
+                    Assert.Same(work, await Task.WhenAny(work, Task.Delay(10000)));
                     Assert.Equal(called, server.Called);
                     Assert.Equal(body, server.Body);
                 }

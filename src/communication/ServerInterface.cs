@@ -67,11 +67,12 @@ namespace galvevik.device.reg.aadhaar.communication
         {
             string res = "";
             error = "Not Executed";
+            WebClient client = null;
             try
             {
                
 
-                WebClient client = new clsWebClient(timeout);
+                client = new clsWebClient(timeout);
                 client.Headers["Content-type"] = "text/xml";
 
                 client.Headers.Add("mt", token);
@@ -121,6 +122,13 @@ namespace galvevik.device.reg.aadhaar.communication
                 galvevik.loger.LogWriter.Write_GALVEVIK_RDService(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ".ex: " + ex.ToString());
                 error = ex.ToString();
             }
+            finally
+            {
+                if (client != null)
+                {
+                    client.Dispose();
+                }
+            }
 
             return res;
         }
@@ -134,11 +142,12 @@ namespace galvevik.device.reg.aadhaar.communication
         {
             string res = "";
             error = "Not Executed";
+            WebClient client = null;
             try
             {
                
 
-                WebClient client = new clsWebClient(timeout);
+                client = new clsWebClient(timeout);
                 client.Headers["Content-type"] = "text/xml";
                 client.Headers.Add("mt", token);
                 ServicePointManager.Expect100Continue = false;
@@ -180,6 +189,13 @@ namespace galvevik.device.reg.aadhaar.communication
             {
                 galvevik.loger.LogWriter.Write_GALVEVIK_RDService(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ".ex: " + ex.ToString());
                 error = ex.Message;
+            }
+            finally
+            {
+                if (client != null)
+                {
+                    client.Dispose();
+                }
             }
 
             return res;

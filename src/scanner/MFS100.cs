@@ -406,6 +406,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                 // Surrounding whitespace would therefore shift the copied characters.
                 Marshal.Copy(dcmyByte, 0, dcptr, 36);
                 status = NativeMethods.MFS100R0SetRegParam(dcptr, level);
+                Marshal.FreeHGlobal(dcptr);
                 return status;
             }
             catch (Exception ex)
@@ -494,6 +495,10 @@ namespace galvevik.device.reg.aadhaar.scanner
                     // stop must be cleared before the thread starts, or ImageCallback would exit
                     // at once.
                     stop = false;
+                    // A capture that ended by itself leaves the event signalled, and a StopCapture
+                    // made before the thread runs must still find the capture running.
+                    myevent.Reset();
+                    isrunning = true;
                     Thread imageThread = new Thread(new ThreadStart(ImageCallback));
                     imageThread.IsBackground = true;
                     imageThread.Start();
@@ -838,7 +843,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                                         ptrRegFDC, 
                                         RegLen, 
                                         ptrEnv,
-                                        Env.Length, 
+                                        EnvLen, 
                                         nDetectfinger, 
                                         feedbackPointer);
                 if (retValue == 0)
@@ -1040,7 +1045,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             {
                 Marshal.Copy(probeANSI, 0, ptrProbeISO, probeANSI.Length);
                 Marshal.Copy(galleryANSI, 0, ptrGalleryISO, galleryANSI.Length);
-                return NativeMethods.MFS100MatchISO(ptrProbeISO, ptrGalleryISO, 180, ref score);
+                return NativeMethods.MFS100MatchANSI(ptrProbeISO, ptrGalleryISO, 180, ref score);
             }
             catch (Exception ex)
             {
@@ -1716,13 +1721,22 @@ namespace galvevik.device.reg.aadhaar.scanner
             }
         }
         /// <summary>
-        /// Only clears the pointer fields. The memory is released by Uninit or by the capture
-        /// methods. The watchers are then stopped and disposed.
+        /// Frees the frame and bitmap buffers that an init without Uninit left, and clears the
+        /// pointer fields. The capture methods release their own buffers. The watchers are then
+        /// stopped and disposed.
         /// </summary>
         public void Dispose()
         {
             try
             {
+                if (FinalFrame != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(FinalFrame);
+                }
+                if (BitmapImageData != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(BitmapImageData);
+                }
                 FinalFrame = IntPtr.Zero;
                 BitmapImageData = IntPtr.Zero;
                 ptrIsoTemplate = IntPtr.Zero;

@@ -389,11 +389,11 @@ namespace galvevik.device.reg.aadhaar.scanner
         {
             if (IntPtr.Size == 8)
             {
-                return (Dll.DeviceCapture(Timeout, NoofFingers, data, Detect_Finger, PidXML, ref PidXML_len, HMAC, ref HMAC_len, SKEY, ref SKEY_len,
+                return (Dll64.DeviceCapture(Timeout, NoofFingers, data, Detect_Finger, PidXML, ref PidXML_len, HMAC, ref HMAC_len, SKEY, ref SKEY_len,
                 Identifier, DPID, DPID_LEN, RDSID, RDSID_LEN, MI, MI_LEN, RDSVER, RDSVER_LEN, wadh, wadh_len, demo_xml_len, otp_xml_len, ref demopvdata, proto,
                 FaceType, FaceType_Length, FaceData, FaceData_Length, RegFDC, RegFDC_Length, ENV, ENV_LEN, CompressionType, feedbackPointer));
             }
-            return (Dll64.DeviceCapture(Timeout, NoofFingers, data, Detect_Finger, PidXML, ref PidXML_len, HMAC, ref HMAC_len, SKEY, ref SKEY_len,
+            return (Dll.DeviceCapture(Timeout, NoofFingers, data, Detect_Finger, PidXML, ref PidXML_len, HMAC, ref HMAC_len, SKEY, ref SKEY_len,
             Identifier, DPID, DPID_LEN, RDSID, RDSID_LEN, MI, MI_LEN, RDSVER, RDSVER_LEN, wadh, wadh_len, demo_xml_len, otp_xml_len, ref demopvdata, proto,
             FaceType, FaceType_Length, FaceData, FaceData_Length, RegFDC, RegFDC_Length, ENV, ENV_LEN, CompressionType, feedbackPointer));
         }

@@ -325,6 +325,7 @@ namespace galvevik.device.reg.aadhaar.security
                         oDeviceSetting.Devices[index].iss = IsSigned;
                         oDeviceSetting.Devices[index].it = InitTime != null ? InitTime : oDeviceSetting.Devices[index].it;
                         oDeviceSetting.Devices[index].st = SignedTime != null ? SignedTime: oDeviceSetting.Devices[index].st;
+                        CurrentTmpDevice = oDeviceSetting.Devices[index];
                     }
                     else
                     {
@@ -519,7 +520,7 @@ namespace galvevik.device.reg.aadhaar.security
                 var keys = DotNetUtilities.GetRsaKeyPair(rsa);
                 writer.WriteObject(keys.Private);
                 textWriter.Flush();
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
             catch (Exception ex)
             {

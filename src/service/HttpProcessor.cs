@@ -29,7 +29,7 @@ namespace galvevik.device.reg.aadhaar.service
         public string Http_Type = "";
         public string http_protocol_versionstring = "";
         private string verb_protocol_versionstring = "HTTP/1.1";
-        Hashtable httpHeaders = new Hashtable();
+        Hashtable httpHeaders = new Hashtable(StringComparer.OrdinalIgnoreCase);
         private string[] VERBS = null;
         private string[] URLS = null;
 
@@ -56,7 +56,7 @@ namespace galvevik.device.reg.aadhaar.service
                     int next_char = inputStream.ReadByte();
                     if (next_char == '\n') { break; }
                     if (next_char == '\r') { continue; }
-                    if (next_char == -1) { System.Threading.Thread.Sleep(1); continue; };
+                    if (next_char == -1) { break; }
                     data += Convert.ToChar(next_char);
                 }
             }
@@ -133,7 +133,7 @@ namespace galvevik.device.reg.aadhaar.service
                     else
                     {
                         sslStream = new SslStream(socket.GetStream());
-                        sslStream.AuthenticateAsServer(SvcMethods.sslCert, false, System.Security.Authentication.SslProtocols.Tls, true);
+                        sslStream.AuthenticateAsServer(SvcMethods.sslCert, false, System.Security.Authentication.SslProtocols.Tls12, true);
                         Ps.sslStream = sslStream;
                         int response = Ps.ParseAndValidateRequest();
                         if (response != 0)
@@ -148,6 +148,7 @@ namespace galvevik.device.reg.aadhaar.service
                 }
                 catch (Exception e)
                 {
+                    throw;
                 }
 
                 if (Http_Type == "HTTP")
@@ -361,7 +362,7 @@ namespace galvevik.device.reg.aadhaar.service
             }
             catch(Exception ex)
             {
-
+                LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
             }
         }
 
@@ -381,7 +382,7 @@ namespace galvevik.device.reg.aadhaar.service
                 }
                 else
                 {
-                    outputStream.WriteLine("CONTENT-LENGTH: " + data.Length.ToString());
+                    outputStream.WriteLine("CONTENT-LENGTH: " + outputStream.Encoding.GetByteCount(data).ToString());
                 }
                 outputStream.WriteLine("LOCATION: " + url); //redirect to URL
 

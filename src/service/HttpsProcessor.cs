@@ -20,7 +20,7 @@ namespace galvevik.device.reg.aadhaar.service
         public string http_method = "";
         public string http_url = "";
         public string http_protocol_versionstring = "";
-        Hashtable httpHeaders = new Hashtable();
+        Hashtable httpHeaders = new Hashtable(StringComparer.OrdinalIgnoreCase);
         string verb_protocool_versionstring = "HTTP/1.1";
 
         const int BUF_SIZE = 4096;
@@ -69,7 +69,7 @@ namespace galvevik.device.reg.aadhaar.service
                         var next_char = inputStream.ReadByte();
                         if (next_char == '\n') { break; }
                         if (next_char == '\r') { continue; }
-                        if (next_char == -1) { System.Threading.Thread.Sleep(1); continue; };
+                        if (next_char == -1) { break; }
                         data += Convert.ToChar(next_char);
                     }
                 }
@@ -88,7 +88,7 @@ namespace galvevik.device.reg.aadhaar.service
                
                 sslStream = new SslStream(socket.GetStream());
 
-                sslStream.AuthenticateAsServer(SvcMethods.sslCert, false, SslProtocols.Tls, true);
+                sslStream.AuthenticateAsServer(SvcMethods.sslCert, false, SslProtocols.Tls12, true);
 
                 int requestParseResult = ParseAndValidateRequest();
                 // 0; valid
@@ -271,8 +271,9 @@ namespace galvevik.device.reg.aadhaar.service
             {
                 httpsServer.handlePreFlightRequest(this);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
             }
         }
 
@@ -293,7 +294,7 @@ namespace galvevik.device.reg.aadhaar.service
                 }
                 else
                 {
-                    hdr.AppendLine("CONTENT-LENGTH: " + data.Length);
+                    hdr.AppendLine("CONTENT-LENGTH: " + Encoding.Default.GetByteCount(data));
                 }
                 hdr.AppendLine("LOCATION: " + clientUrl);
 

@@ -1,5 +1,7 @@
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Web;
 
 namespace galvevik.device.reg.aadhaar.data
 {

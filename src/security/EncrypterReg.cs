@@ -33,13 +33,12 @@ namespace galvevik.device.reg.aadhaar.security
         private const int SYMMETRIC_KEY_SIZE = 256;
 
         /// <summary>
-        /// 96 bits is 12 bytes, the count getIV passes to GetLastBits. The two values must be kept
-        /// in step.
+        /// 96 bits is 12 bytes, the count getIV passes to GetLastBytes.
         /// </summary>
         private const int IV_SIZE_BITS = 96;
 
         /// <summary>
-        /// 128 bits is 16 bytes, the count getAad passes to GetLastBits.
+        /// 128 bits is 16 bytes, the count getAad passes to GetLastBytes.
         /// </summary>
         private const int AAD_SIZE_BITS = 128;
 
@@ -59,7 +58,6 @@ namespace galvevik.device.reg.aadhaar.security
 
         public EncrypterReg(string publicKeyFileName)
         {
-            FileStream fileStream = null;
             try
             {
                 byte[] result = File.ReadAllBytes(publicKeyFileName);
@@ -70,7 +68,7 @@ namespace galvevik.device.reg.aadhaar.security
                 X509Certificate x509Certificate = new X509CertificateParser().ReadCertificate(result);
                 // The cast throws if the certificate does not carry an RSA key, so only RSA
                 // certificates are accepted.
-                publicKey = (RsaKeyParameters)(AsymmetricKeyParameter)x509Certificate.GetPublicKey();
+                publicKey = (RsaKeyParameters)x509Certificate.GetPublicKey();
                 // NotAfter is the only certificate field kept besides the key.
                 // getCertificateIdentifier is built from it.
                 certExpiryDate = x509Certificate.NotAfter;
@@ -79,19 +77,6 @@ namespace galvevik.device.reg.aadhaar.security
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
                 throw new Exception("Could not intialize encryption module", ex);
-            }
-            finally
-            {
-                if (fileStream != null)
-                {
-                    try
-                    {
-                        fileStream.Close();
-                    }
-                    catch (IOException)
-                    {
-                    }
-                }
             }
         }
 
@@ -105,7 +90,7 @@ namespace galvevik.device.reg.aadhaar.security
                 Array.Copy(publicKeyBytes, PublicKey, publicKeyBytes.Length);
 
                 X509Certificate x509Certificate = new X509CertificateParser().ReadCertificate(publicKeyBytes);
-                publicKey = (RsaKeyParameters)(AsymmetricKeyParameter)x509Certificate.GetPublicKey();
+                publicKey = (RsaKeyParameters)x509Certificate.GetPublicKey();
                 certExpiryDate = x509Certificate.NotAfter;
             }
             catch (Exception ex)
@@ -141,23 +126,22 @@ namespace galvevik.device.reg.aadhaar.security
             try
             {
                 GcmBlockCipher gcmBlockCipher = new GcmBlockCipher(new AesEngine());
-                KeyParameter parameters = ParameterUtilities.CreateKeyParameter("AES", skey);
-                // The tag size of 128 matches AUTH_TAG_SIZE_BITS. GCM appends the tag after the
-                // ciphertext.
-                AeadParameters parameters2 = new AeadParameters(parameters, 128, getIV(ts), getAad(ts));
-                gcmBlockCipher.Init(true, parameters2);
+                KeyParameter keyParameter = ParameterUtilities.CreateKeyParameter("AES", skey);
+                // GCM appends the tag after the ciphertext.
+                AeadParameters aeadParameters = new AeadParameters(keyParameter, AUTH_TAG_SIZE_BITS, getIV(ts), getAad(ts));
+                gcmBlockCipher.Init(true, aeadParameters);
 
                 // GetOutputSize already includes the 16-byte tag. For example, 100 bytes of data
                 // give a 116-byte buffer.
-                byte[] array = new byte[gcmBlockCipher.GetOutputSize(data.Length)];
-                int num = gcmBlockCipher.ProcessBytes(data, 0, data.Length, array, 0);
-                int num2 = gcmBlockCipher.DoFinal(array, num);
+                byte[] output = new byte[gcmBlockCipher.GetOutputSize(data.Length)];
+                int processedLength = gcmBlockCipher.ProcessBytes(data, 0, data.Length, output, 0);
+                int finalLength = gcmBlockCipher.DoFinal(output, processedLength);
 
                 // The result is trimmed to the bytes actually written: ciphertext followed by the
                 // tag.
-                byte[] array2 = new byte[num + num2];
-                Array.Copy(array, 0, array2, 0, array2.Length);
-                return array2;
+                byte[] encrypted = new byte[processedLength + finalLength];
+                Array.Copy(output, 0, encrypted, 0, encrypted.Length);
+                return encrypted;
             }
             catch (Exception e)
             {
@@ -226,7 +210,7 @@ namespace galvevik.device.reg.aadhaar.security
         {
             try
             {
-                return GetLastBits(ts, 12);
+                return GetLastBytes(ts, IV_SIZE_BITS / 8);
             }
             catch (Exception e)
             {
@@ -237,20 +221,19 @@ namespace galvevik.device.reg.aadhaar.security
         }
 
         /// <summary>
-        /// Despite its name, the bits parameter counts bytes. The method returns the last bits
-        /// bytes of ts, encoded with the machine's default code page. For example, a 19-character
-        /// ts with bits = 12 gives characters 7 through 18. If ts encodes to fewer bytes than bits,
-        /// Array.Copy throws.
+        /// Returns the last count bytes of ts, encoded with the machine's default code page. For
+        /// example, a 19-character ts with count = 12 gives characters 7 through 18. If ts encodes
+        /// to fewer bytes than count, Array.Copy throws.
         /// </summary>
-        private byte[] GetLastBits(String ts, int bits)
+        private byte[] GetLastBytes(String ts, int count)
         {
             try
             {
                 // Encoding.Default depends on the system's code page, so non-ASCII characters in
                 // ts can change the byte count and the bytes taken.
                 byte[] timestampBytes = System.Text.Encoding.Default.GetBytes(ts);
-                byte[] byteArray = new byte[bits];
-                Array.Copy(timestampBytes, timestampBytes.Length - bits, byteArray, 0, bits);
+                byte[] byteArray = new byte[count];
+                Array.Copy(timestampBytes, timestampBytes.Length - count, byteArray, 0, count);
                 return byteArray;
             }
             catch (Exception e)
@@ -265,7 +248,7 @@ namespace galvevik.device.reg.aadhaar.security
         {
             try
             {
-                return GetLastBits(ts, 16);
+                return GetLastBytes(ts, AAD_SIZE_BITS / 8);
             }
             catch (Exception e)
             {

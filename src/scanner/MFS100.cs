@@ -139,7 +139,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             IntPtr serialNo = IntPtr.Zero;
             IntPtr make = IntPtr.Zero;
             IntPtr model = IntPtr.Zero;
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             // deviceInfo stays null unless the native init returns 0, so callers that use
             // deviceInfo.Width, such as RawToBitmapBytes and the preview callback, depend on a
             // successful init.
@@ -183,7 +183,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                     }
                     catch
                     {
-                        return -1322;
+                        return MFS100Exception.MFS100_E_INVALID_KEY;
                     }
                     IntPtr licData = Marshal.AllocHGlobal(keydata.Length);
                     Marshal.Copy(keydata, 0, licData, keydata.Length);
@@ -237,7 +237,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                status = -1000;
+                status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
                 throw new Exception(ex.ToString());
             }
             finally
@@ -276,7 +276,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             IntPtr model = IntPtr.Zero;
             IntPtr PCBno = IntPtr.Zero;
             IntPtr FWno = IntPtr.Zero;
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             deviceInfo = null;
             try
             {
@@ -347,7 +347,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                status = -1000;
+                status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
                 throw new Exception(ex.ToString());
             }
             finally
@@ -391,12 +391,12 @@ namespace galvevik.device.reg.aadhaar.scanner
         /// </summary>
         public int SetRegParam(string dc,int level)
         {
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             try
             {
                 if (level < 0 || level > 1 || dc.Trim().Length != 36)
                 {
-                    return -1101;
+                    return MFS100Exception.MFS100_E_INVALIDPARAM;
                 }
                 var dcptr = Marshal.AllocHGlobal(37);
                 var _dc = dc;
@@ -412,7 +412,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                status = -1000;
+                status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
                 throw new Exception(ex.ToString());
             }
             
@@ -475,7 +475,7 @@ namespace galvevik.device.reg.aadhaar.scanner
         /// </Description>
         public int StartCapture(int Quality = 60, int TimeOut = 10000, bool ShowPreview = false)
         {
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             _Quality = Quality;
             _TimeOut = TimeOut;
             _ShowPreview = ShowPreview;
@@ -507,7 +507,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex) 
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                status = -1000;
+                status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
                 throw new Exception(ex.ToString());
             }
             finally
@@ -532,9 +532,9 @@ namespace galvevik.device.reg.aadhaar.scanner
                     NativeMethods.MFS100StopXcan();
                     // The event is raised without a null check, so a subscriber must exist before
                     // StopCapture is called on a running capture.
-                    OnCaptureCompleted.Invoke(false, -1319, MFS100Exception.GetErrorString(-1319), null);
+                    OnCaptureCompleted.Invoke(false, MFS100Exception.MFS100_E_CAPTURING_STOPPED, MFS100Exception.GetErrorString(MFS100Exception.MFS100_E_CAPTURING_STOPPED), null);
                 }
-                else { return -1321; }
+                else { return MFS100Exception.MFS100_E_ALREADY_START_STOP; }
             }
             catch (Exception ex)
             {
@@ -551,7 +551,7 @@ namespace galvevik.device.reg.aadhaar.scanner
         {
             fingerData = new FingerData();
             fingerprintData = null;
-            int errorStatus = -1000;
+            int errorStatus = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             _TimeOut = TimeOut;
             _ShowPreview = ShowPreview;
             int IsoTemplateLen = 0;
@@ -619,7 +619,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                errorStatus = -1000; throw new Exception(ex.ToString());
+                errorStatus = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION; throw new Exception(ex.ToString());
             }
             finally
             {
@@ -865,7 +865,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
             finally
             {
@@ -989,11 +989,11 @@ namespace galvevik.device.reg.aadhaar.scanner
         /// </summary>
         public int MatchISO(byte[] probeISO, byte[] galleryISO, ref int score)
         {
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             score = 0;
             if (probeISO == null || probeISO.Length == 0 || galleryISO == null || galleryISO.Length == 0)
             {
-                return -1138;
+                return MFS100Exception.MFS100_E_NULL_TEMPLATE;
             }
             IntPtr ptrProbeISO = Marshal.AllocHGlobal(probeISO.Length);
             IntPtr ptrGalleryISO = Marshal.AllocHGlobal(galleryISO.Length);
@@ -1006,7 +1006,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                status = -1000;
+                status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
                 throw new Exception(ex.ToString());
             }
             finally
@@ -1033,11 +1033,11 @@ namespace galvevik.device.reg.aadhaar.scanner
         /// </Description>
         public int MatchANSI(byte[] probeANSI, byte[] galleryANSI, ref int score)
         {
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             score = 0;
             if (probeANSI == null || probeANSI.Length == 0 || galleryANSI == null || galleryANSI.Length == 0)
             {
-                return -1138;
+                return MFS100Exception.MFS100_E_NULL_TEMPLATE;
             }
             IntPtr ptrProbeISO = Marshal.AllocHGlobal(probeANSI.Length);
             IntPtr ptrGalleryISO = Marshal.AllocHGlobal(galleryANSI.Length);
@@ -1050,7 +1050,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                status = -1000;
+                status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
                 throw new Exception(ex.ToString());
             }
             finally
@@ -1259,7 +1259,7 @@ namespace galvevik.device.reg.aadhaar.scanner
         /// </summary>
         private void ImageCallback()
         {
-            int status = -1000;
+            int status = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             bool IsGetFrame = false;
             int quality = 0;
             int nfiq = 0;
@@ -1284,7 +1284,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                             if (_TimeOut > 0 && watch.ElapsedMilliseconds >= _TimeOut)
                             {
                                 stop = true;
-                                status = -1140;
+                                status = MFS100Exception.MFS100_E_TIMEOUT;
                                 NativeMethods.MFS100StopXcan();
                                 OnCaptureCompleted.Invoke(false, status, MFS100Exception.GetErrorString(status), null);
                                 return;

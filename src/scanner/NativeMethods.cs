@@ -456,7 +456,7 @@ namespace galvevik.device.reg.aadhaar.scanner
         {
             // -1000 is what the caller gets if an exception is thrown before a native status is
             // stored in ret.
-            int ret = -1000;
+            int ret = MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             int PubCert_Len = 0;
             IntPtr PubCert_ptr = Marshal.AllocHGlobal(2000000);
             try

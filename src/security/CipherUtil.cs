@@ -336,7 +336,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                signerErr = "740";
+                signerErr = FrameworkErrors.Device_needs_to_be_re_initialized;
                 signerErrMsg = FrameworkErrors.GetErrorDesc(signerErr);
                 return null;
             }

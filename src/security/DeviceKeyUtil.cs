@@ -485,7 +485,7 @@ namespace galvevik.device.reg.aadhaar.security
             {
                 _res = -1;
                 _errInfo = ex.Message;
-                err1 = "740";
+                err1 = FrameworkErrors.Device_needs_to_be_re_initialized;
                 errorMsg1 = FrameworkErrors.GetErrorDesc(err1);       
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
                 return null;
@@ -525,7 +525,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception ex)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + ex.ToString());
-                err = "740";
+                err = FrameworkErrors.Device_needs_to_be_re_initialized;
                 errorMsg = FrameworkErrors.GetErrorDesc(err);
                 return null;
             }

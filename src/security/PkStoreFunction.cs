@@ -30,7 +30,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
             finally
             {
@@ -65,7 +65,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
             finally
             {
@@ -93,7 +93,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
 
             return retVal;
@@ -112,7 +112,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
 
             return retVal;
@@ -132,7 +132,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
             return retVal;
         }
@@ -152,7 +152,7 @@ namespace galvevik.device.reg.aadhaar.security
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
-                return -1000;
+                return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
             }
             finally
             {

@@ -187,7 +187,7 @@ namespace galvevik.device.reg.aadhaar.service
                     ((DvcDetail.Model.ToLower() != "mfs100") && (DvcDetail.Model.ToLower() != "mfs100v54"))
                     )
                 {
-                    errorCode = "-1503";
+                    errorCode = FrameworkErrors.Error_Data_Invalid;
                     errorInfo = FrameworkErrors.GetErrorDesc(errorCode);
                     General.CallExeNew(
                             ExeCommands.mess,
@@ -296,7 +296,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if (!String.IsNullOrEmpty(errorInfo))
                 {
-                    errorCode = "-2100";
+                    errorCode = FrameworkErrors.Vendor_Server_Not_Rechable;
                     errorInfo = FrameworkErrors.GetErrorDesc(errorCode);
                     General.CallExeNew(
                         ExeCommands.mess,
@@ -488,7 +488,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if ((regRes == null) || (regRes.RegResData == null))
                 {
-                    err = "-1501";
+                    err = FrameworkErrors.Response_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -504,7 +504,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if ((regDvcRes == null) || (regDvcRes.ResDvcData == null))
                 {
-                    err = "-1502";
+                    err = FrameworkErrors.Response_Data_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -539,7 +539,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if (_ResDvcData.ErrInfo == null)
                 {
-                    err = "-1503";
+                    err = FrameworkErrors.Error_Data_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -566,26 +566,26 @@ namespace galvevik.device.reg.aadhaar.service
                         errInfo = _ResDvcData.ErrInfo.Info;
                         return false;
                     }
-                    err = "-1505";
+                    err = FrameworkErrors.Invalid_Error_info;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.SysConfig == null)
                 {
-                    err = "-1506";
+                    err = FrameworkErrors.System_Configuration_null;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (String.IsNullOrEmpty(_ResDvcData.SysConfig.Id) || _ResDvcData.SysConfig.Id != _id)
                 {
-                    err = "-1507";
+                    err = FrameworkErrors.System_Id_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (_ResDvcData.SysStatus == null)
                 {
-                    err = "-1508";
+                    err = FrameworkErrors.System_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -593,14 +593,14 @@ namespace galvevik.device.reg.aadhaar.service
                 if (String.IsNullOrEmpty(_ResDvcData.SysStatus.sStatus))
                 {
                     Status = SystemStatus.CHECKING;
-                    err = "-1509";
+                    err = FrameworkErrors.System_Checking;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.SysStatus.sStatus == "0")
                 {
                     Status = SystemStatus.INACTIVE;
-                    err = "-1510";
+                    err = FrameworkErrors.System_Inactive;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -611,65 +611,65 @@ namespace galvevik.device.reg.aadhaar.service
                 else if (_ResDvcData.SysStatus.sStatus == "2")
                 {
                     Status = SystemStatus.BLOCKED;
-                    err = "-1511";
+                    err = FrameworkErrors.System_Blocked;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 else
                 {
                     Status = SystemStatus.CHECKING;
-                    err = "-1508";
+                    err = FrameworkErrors.System_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (_ResDvcData.DK == null)
                 {
-                    err = "-1514";
+                    err = FrameworkErrors.DK_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (String.IsNullOrEmpty(_ResDvcData.DK.Status) || _ResDvcData.DK.Status == "0")
                 {
-                    err = "-1515";
+                    err = FrameworkErrors.Device_Inactive;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.DK.Status == "2")
                 {
-                    err = "-1516";
+                    err = FrameworkErrors.Device_Blocked;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.DK.Status != "1")
                 {
-                    err = "-1517";
+                    err = FrameworkErrors.Device_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (String.IsNullOrEmpty(_ResDvcData.DK.aStatus) || _ResDvcData.DK.aStatus == "0" || _ResDvcData.DK.aStatus == "3")
                 {
-                    err = "-1519";
+                    err = FrameworkErrors.Device_Not_Registered_On_Aadhaar_Server;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.DK.aStatus == "2")
                 {
-                    err = "-1520";
+                    err = FrameworkErrors.Device_Blocked_On_Aadhaar_Server;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.DK.aStatus != "1")
                 {
-                    err = "-1521";
+                    err = FrameworkErrors.Device_Aadhaar_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (_ResDvcData.UC == null)
                 {
-                    err = "-1512";
+                    err = FrameworkErrors.UC_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -677,14 +677,14 @@ namespace galvevik.device.reg.aadhaar.service
                     String.IsNullOrEmpty(_ResDvcData.UC.ppPub) || String.IsNullOrEmpty(_ResDvcData.UC.ppCi) ||
                     String.IsNullOrEmpty(_ResDvcData.UC.pPub) || String.IsNullOrEmpty(_ResDvcData.UC.pCi))
                 {
-                    err = "-1513";
+                    err = FrameworkErrors.Uidai_Cert_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (String.IsNullOrEmpty(_ResDvcData.DK.Pub))
                 {
-                    err = "-1518";
+                    err = FrameworkErrors.DK_Detail_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -699,7 +699,7 @@ namespace galvevik.device.reg.aadhaar.service
                         DateTime dt2 = Convert.ToDateTime(_ResDvcData.SysConfig.ServerTime);
                         if (Math.Abs((dt2 - dt1).TotalMinutes) > 10)
                         {
-                            err = "-2101";
+                            err = FrameworkErrors.Time_Sync_Failed;
                             errInfo = FrameworkErrors.GetErrorDesc(err);
                             return false;
                         }
@@ -712,7 +712,7 @@ namespace galvevik.device.reg.aadhaar.service
             catch (Exception e)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + e.ToString());
-                err = "999";
+                err = FrameworkErrors.Internal_Error;
                 errInfo = e.Message;
                 throw new Exception(e.ToString());
             }
@@ -884,12 +884,12 @@ namespace galvevik.device.reg.aadhaar.service
                 {
                     if (ErrorMsg.Contains("The operation has timed out"))
                     {
-                        ErrorCode = "-4003";
+                        ErrorCode = FrameworkErrors.MFS100R_E_ServiceError;
                         ErrorMsg = "The Operation has timed out.";
                     }
                     else
                     {
-                        ErrorCode = "-4003";
+                        ErrorCode = FrameworkErrors.MFS100R_E_ServiceError;
                         ErrorMsg = ErrorMsg;
                     }
                     return;
@@ -904,7 +904,7 @@ namespace galvevik.device.reg.aadhaar.service
                 {
                     return;
                 }
-                ErrorCode = "0";
+                ErrorCode = FrameworkErrors.Success;
                 ErrorMsg = FrameworkErrors.GetErrorDesc(ErrorCode);
 
                 #endregion
@@ -912,7 +912,7 @@ namespace galvevik.device.reg.aadhaar.service
             catch (Exception e)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + e.ToString());
-                ErrorCode = "-4000";
+                ErrorCode = FrameworkErrors.MFS100R_E_UnHandledException;
                 ErrorMsg = FrameworkErrors.GetErrorDesc(ErrorCode);
             }
         }
@@ -931,7 +931,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if ((regRes == null) || (regRes.RegResData == null))
                 {
-                    err = "-1501";
+                    err = FrameworkErrors.Response_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -948,7 +948,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if ((regDvcRes == null) || (regDvcRes.ResDvcData == null))
                 {
-                    err = "-1502";
+                    err = FrameworkErrors.Response_Data_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -958,7 +958,7 @@ namespace galvevik.device.reg.aadhaar.service
 
                 if (_ResDvcData.ErrInfo == null)
                 {
-                    err = "-1503";
+                    err = FrameworkErrors.Error_Data_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -970,26 +970,26 @@ namespace galvevik.device.reg.aadhaar.service
                         errInfo = _ResDvcData.ErrInfo.Info;
                         return false;
                     }
-                    err = "-1505";
+                    err = FrameworkErrors.Invalid_Error_info;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.SysConfig == null)
                 {
-                    err = "-1506";
+                    err = FrameworkErrors.System_Configuration_null;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (String.IsNullOrEmpty(_ResDvcData.SysConfig.Id) || _ResDvcData.SysConfig.Id != _id)
                 {
-                    err = "-1507";
+                    err = FrameworkErrors.System_Id_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (_ResDvcData.SysStatus == null)
                 {
-                    err = "-1508";
+                    err = FrameworkErrors.System_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -997,14 +997,14 @@ namespace galvevik.device.reg.aadhaar.service
                 if (String.IsNullOrEmpty(_ResDvcData.SysStatus.sStatus))
                 {
                     Status = SystemStatus.CHECKING;
-                    err = "-1509";
+                    err = FrameworkErrors.System_Checking;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.SysStatus.sStatus == "0")
                 {
                     Status = SystemStatus.INACTIVE;
-                    err = "-1510";
+                    err = FrameworkErrors.System_Inactive;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -1015,42 +1015,42 @@ namespace galvevik.device.reg.aadhaar.service
                 else if (_ResDvcData.SysStatus.sStatus == "2")
                 {
                     Status = SystemStatus.BLOCKED;
-                    err = "-1511";
+                    err = FrameworkErrors.System_Blocked;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 else
                 {
                     Status = SystemStatus.CHECKING;
-                    err = "-1508";
+                    err = FrameworkErrors.System_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (_ResDvcData.DK == null)
                 {
-                    err = "-1514";
+                    err = FrameworkErrors.DK_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
 
                 if (_ResDvcData.DK.Dc == null)
                 {
-                    err = "-1518";
+                    err = FrameworkErrors.DK_Detail_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (String.IsNullOrEmpty(_ResDvcData.DK.Status))
                 {
                     DvStatus = DeviceStatus.INVALID;
-                    err = "-1517";
+                    err = FrameworkErrors.Device_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.DK.Status == "0")
                 {
                     DvStatus = DeviceStatus.INACTIVE;
-                    err = "-1515";
+                    err = FrameworkErrors.Device_Inactive;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -1061,7 +1061,7 @@ namespace galvevik.device.reg.aadhaar.service
                 else if (_ResDvcData.DK.Status == "2")
                 {
                     DvStatus = DeviceStatus.BLOCKED;
-                    err = "-1516";
+                    err = FrameworkErrors.Device_Blocked;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -1071,14 +1071,14 @@ namespace galvevik.device.reg.aadhaar.service
                 if (String.IsNullOrEmpty(_ResDvcData.DK.aStatus))
                 {
                     AdStatus = AadharStatus.INVALID;
-                    err = "-1521";
+                    err = FrameworkErrors.Device_Aadhaar_Status_Invalid;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 if (_ResDvcData.DK.aStatus == "0")
                 {
                     AdStatus = AadharStatus.NOTREGISTER;
-                    err = "-1519";
+                    err = FrameworkErrors.Device_Not_Registered_On_Aadhaar_Server;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -1089,14 +1089,14 @@ namespace galvevik.device.reg.aadhaar.service
                 else if (_ResDvcData.DK.aStatus == "2")
                 {
                     AdStatus = AadharStatus.BLOCKED;
-                    err = "-1520";
+                    err = FrameworkErrors.Device_Blocked_On_Aadhaar_Server;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
                 else if (_ResDvcData.DK.aStatus == "3")
                 {
                     AdStatus = AadharStatus.NOTREGISTER;
-                    err = "-1519";
+                    err = FrameworkErrors.Device_Not_Registered_On_Aadhaar_Server;
                     errInfo = FrameworkErrors.GetErrorDesc(err);
                     return false;
                 }
@@ -1105,7 +1105,7 @@ namespace galvevik.device.reg.aadhaar.service
             catch (Exception e)
             {
                 LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + e.ToString());
-                err = "999";
+                err = FrameworkErrors.Internal_Error;
                 errInfo = e.Message;
                 throw new Exception(e.ToString());
             }

@@ -688,7 +688,7 @@ namespace galvevik.device.reg.aadhaar.scanner
             IntPtr ptrMi = IntPtr.Zero;
             IntPtr ptrRdsVer = IntPtr.Zero;
             IntPtr ptrWadh = IntPtr.Zero;
-            IntPtr ptrDeoviceModel = IntPtr.Zero;
+            IntPtr ptrAppId = IntPtr.Zero;
             IntPtr ptrDemoXml = IntPtr.Zero;
             IntPtr ptrRegFDC = IntPtr.Zero;
             IntPtr ptrOtpXml = IntPtr.Zero;
@@ -708,15 +708,15 @@ namespace galvevik.device.reg.aadhaar.scanner
                 Marshal.Copy(AuthKey, 0, ptrAuthKey, AuthKey.Length);
                 if (!string.IsNullOrEmpty(appid))
                 {
-                    ptrDeoviceModel = Marshal.AllocHGlobal(appid.Length + 1);
+                    ptrAppId = Marshal.AllocHGlobal(appid.Length + 1);
                 }
                 else
                 {
-                    ptrDeoviceModel = Marshal.AllocHGlobal(4);
+                    ptrAppId = Marshal.AllocHGlobal(4);
                 }
                 // The appid "0" is copied as one byte. The length is passed explicitly alongside,
                 // so the native side does not rely on a terminator.
-                Marshal.Copy(Encoding.Default.GetBytes(appid), 0, ptrDeoviceModel, appid.Length);
+                Marshal.Copy(Encoding.Default.GetBytes(appid), 0, ptrAppId, appid.Length);
 
                 // The PID output buffer is 200000 bytes when the first requested data type is
                 // "FMR", and 2000000 bytes otherwise, to make room for image data.
@@ -803,9 +803,9 @@ namespace galvevik.device.reg.aadhaar.scanner
                     ptrOtpXml = Marshal.AllocHGlobal(OtpXmlLen + 1);
                     Marshal.Copy(Encoding.Default.GetBytes(otp_xml), 0, ptrOtpXml, OtpXmlLen);
                 }
-                int IsoTemplateLen = 0;
-                int AnsiTemplateLen = 0;
-                int IsoImageLen = 0;
+                int SkeyLen = 0;
+                int HmacLen = 0;
+                int PidLen = 0;
                 int nDetectfinger = 0;
                 // Finger detection is always requested here, in addition to the Detect_Finger
                 // argument.
@@ -816,11 +816,11 @@ namespace galvevik.device.reg.aadhaar.scanner
                                         data,
                                         Detect_Finger,
                                         ptrPidBytes,
-                                        ref IsoImageLen,
+                                        ref PidLen,
                                         ptrHmacBytes,
-                                        ref AnsiTemplateLen,
+                                        ref HmacLen,
                                         ptrSkeyBytes,
-                                        ref IsoTemplateLen,
+                                        ref SkeyLen,
                                         ptrCi,
                                         ptrDpId,
                                         dpId.Length,
@@ -836,7 +836,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                                         OtpXmlLen,
                                         ref demopvdata,
                                         proto,
-                                        ptrDeoviceModel,
+                                        ptrAppId,
                                         appid.Length,
                                         ptrAuthKey,//authkeey
                                         AuthKey.Length, //authkey_len
@@ -849,15 +849,15 @@ namespace galvevik.device.reg.aadhaar.scanner
                 if (retValue == 0)
                 {
                     ci = null;
-                    encPidBytes = new byte[IsoImageLen];
-                    encSkeyBytes = new byte[IsoTemplateLen];
-                    encHmacBytes = new byte[AnsiTemplateLen];
+                    encPidBytes = new byte[PidLen];
+                    encSkeyBytes = new byte[SkeyLen];
+                    encHmacBytes = new byte[HmacLen];
 
                     // Only the first 8 of the 10 ci bytes are read as text.
                     ci = Intptr_to_String(ptrCi, 8); // 8 bytes for ci text data
-                    Marshal.Copy(ptrPidBytes, encPidBytes, 0, IsoImageLen);
-                    Marshal.Copy(ptrHmacBytes, encHmacBytes, 0, AnsiTemplateLen);
-                    Marshal.Copy(ptrSkeyBytes, encSkeyBytes, 0, IsoTemplateLen);
+                    Marshal.Copy(ptrPidBytes, encPidBytes, 0, PidLen);
+                    Marshal.Copy(ptrHmacBytes, encHmacBytes, 0, HmacLen);
+                    Marshal.Copy(ptrSkeyBytes, encSkeyBytes, 0, SkeyLen);
 
                 }
                 return retValue;
@@ -946,10 +946,10 @@ namespace galvevik.device.reg.aadhaar.scanner
                         Marshal.FreeHGlobal(ptrEnv);
                         ptrEnv = IntPtr.Zero;
                     }
-                    if (ptrDeoviceModel != IntPtr.Zero)
+                    if (ptrAppId != IntPtr.Zero)
                     {
-                        Marshal.FreeHGlobal(ptrDeoviceModel);
-                        ptrDeoviceModel = IntPtr.Zero;
+                        Marshal.FreeHGlobal(ptrAppId);
+                        ptrAppId = IntPtr.Zero;
                     }
                     // ptrAuthKey was already freed and zeroed above, so this second check finds
                     // IntPtr.Zero and does nothing.
@@ -1039,13 +1039,13 @@ namespace galvevik.device.reg.aadhaar.scanner
             {
                 return MFS100Exception.MFS100_E_NULL_TEMPLATE;
             }
-            IntPtr ptrProbeISO = Marshal.AllocHGlobal(probeANSI.Length);
-            IntPtr ptrGalleryISO = Marshal.AllocHGlobal(galleryANSI.Length);
+            IntPtr ptrProbeANSI = Marshal.AllocHGlobal(probeANSI.Length);
+            IntPtr ptrGalleryANSI = Marshal.AllocHGlobal(galleryANSI.Length);
             try
             {
-                Marshal.Copy(probeANSI, 0, ptrProbeISO, probeANSI.Length);
-                Marshal.Copy(galleryANSI, 0, ptrGalleryISO, galleryANSI.Length);
-                return NativeMethods.MFS100MatchANSI(ptrProbeISO, ptrGalleryISO, 180, ref score);
+                Marshal.Copy(probeANSI, 0, ptrProbeANSI, probeANSI.Length);
+                Marshal.Copy(galleryANSI, 0, ptrGalleryANSI, galleryANSI.Length);
+                return NativeMethods.MFS100MatchANSI(ptrProbeANSI, ptrGalleryANSI, 180, ref score);
             }
             catch (Exception ex)
             {
@@ -1057,15 +1057,15 @@ namespace galvevik.device.reg.aadhaar.scanner
             {
                 try
                 {
-                    if (ptrProbeISO != IntPtr.Zero)
+                    if (ptrProbeANSI != IntPtr.Zero)
                     {
-                        Marshal.FreeHGlobal(ptrProbeISO);
-                        ptrProbeISO = IntPtr.Zero;
+                        Marshal.FreeHGlobal(ptrProbeANSI);
+                        ptrProbeANSI = IntPtr.Zero;
                     }
-                    if (ptrGalleryISO != IntPtr.Zero)
+                    if (ptrGalleryANSI != IntPtr.Zero)
                     {
-                        Marshal.FreeHGlobal(ptrGalleryISO);
-                        ptrGalleryISO = IntPtr.Zero;
+                        Marshal.FreeHGlobal(ptrGalleryANSI);
+                        ptrGalleryANSI = IntPtr.Zero;
                     }
                 }
                 catch { }
@@ -1518,11 +1518,11 @@ namespace galvevik.device.reg.aadhaar.scanner
                     mfs100Dll = "MFS100Dll";
                     isoEngine = "iengine_ansi_iso";
                 }
-                byte[] myadf;
+                byte[] libBytes;
                 try
                 {
-                    myadf = (byte[])myResourceManager.GetObject(mfs100Dll);
-                    File.WriteAllBytes(mfs100SampleLibFile, myadf);
+                    libBytes = (byte[])myResourceManager.GetObject(mfs100Dll);
+                    File.WriteAllBytes(mfs100SampleLibFile, libBytes);
                 }
                 catch (Exception ex)
                 {
@@ -1530,8 +1530,8 @@ namespace galvevik.device.reg.aadhaar.scanner
                 }
                 try
                 {
-                    myadf = (byte[])myResourceManager.GetObject(isoEngine);
-                    File.WriteAllBytes(isoEngineFile, myadf);
+                    libBytes = (byte[])myResourceManager.GetObject(isoEngine);
+                    File.WriteAllBytes(isoEngineFile, libBytes);
                 }
                 catch (Exception ex)
                 {
@@ -1835,12 +1835,12 @@ namespace galvevik.device.reg.aadhaar.scanner
         /// Builds a 46-byte header followed by the raw pixels. RawImage is expected to hold
         /// ImageWidth x ImageHeight bytes, or the length fields disagree with the data.
         /// </summary>
-        public void CreateISoImage(byte[] RawImage, int ImageWidth, int ImageHeight, ref byte[] IsoTemplate)
+        public void CreateISOImage(byte[] RawImage, int ImageWidth, int ImageHeight, ref byte[] IsoImage)
         {
             int len;
             int res = 0;
             byte[] header = new byte[46];
-            IsoTemplate = new byte[RawImage.Length + 46];
+            IsoImage = new byte[RawImage.Length + 46];
             //FIR marker  - 0
             header[0] = 0x46;
             header[1] = 0x49;
@@ -1921,8 +1921,8 @@ namespace galvevik.device.reg.aadhaar.scanner
             //Reserved - 45                   
             header[45] = 0x00;
             //Image copy to right buffer.
-            header.CopyTo(IsoTemplate, 0);
-            RawImage.CopyTo(IsoTemplate, 46);
+            header.CopyTo(IsoImage, 0);
+            RawImage.CopyTo(IsoImage, 46);
         }
     }
 }

@@ -398,24 +398,24 @@ namespace galvevik.device.reg.aadhaar.scanner
             FaceType, FaceType_Length, FaceData, FaceData_Length, RegFDC, RegFDC_Length, ENV, ENV_LEN, CompressionType, feedbackPointer));
         }
         /// <summary>
-        /// SKEY_len is in/out: it goes in as the buffer capacity and comes back with the length the
+        /// SysID_len is in/out: it goes in as the buffer capacity and comes back with the length the
         /// library wrote.
         /// </summary>
-        public static int GetSystemID(IntPtr SKEY, ref int SKEY_len)
+        public static int GetSystemID(IntPtr SysID, ref int SysID_len)
         {
             if (IntPtr.Size == 8)
             {
-                return (Dll64.GetSystemID(SKEY, ref SKEY_len));
+                return (Dll64.GetSystemID(SysID, ref SysID_len));
             }
-            return Dll.GetSystemID(SKEY, ref SKEY_len);
+            return Dll.GetSystemID(SysID, ref SysID_len);
         }
-        public static int GetToken(IntPtr SKEY, ref int SKEY_len)
+        public static int GetToken(IntPtr Token, ref int Token_len)
         {
             if (IntPtr.Size == 8)
             {
-                return (Dll64.GetToken(SKEY, ref SKEY_len));
+                return (Dll64.GetToken(Token, ref Token_len));
             }
-            return Dll.GetToken(SKEY, ref SKEY_len);
+            return Dll.GetToken(Token, ref Token_len);
         }
         /// <summary>
         /// The structure is passed by ref so the library fills the fixed-size fields in place.

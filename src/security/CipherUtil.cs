@@ -322,13 +322,13 @@ namespace galvevik.device.reg.aadhaar.security
                 signerErrMsg = string.Empty;
                 byte[] signedBytes = null;
 
-                RSACryptoServiceProvider RSACryptoServiceProvider = DeviceKeyUtil.LoadKey(ref signerErr, ref signerErrMsg);
-                if (RSACryptoServiceProvider == null)
+                RSACryptoServiceProvider rsa = DeviceKeyUtil.LoadKey(ref signerErr, ref signerErrMsg);
+                if (rsa == null)
                 {
                     return null;
                 }
 
-                signedBytes = RSACryptoServiceProvider.SignData(msgBytes, CryptoConfig.CreateFromName("SHA256"));
+                signedBytes = rsa.SignData(msgBytes, CryptoConfig.CreateFromName("SHA256"));
 
 
                 return signedBytes;

@@ -190,18 +190,18 @@ namespace galvevik.device.reg.aadhaar.security
         /// </summary>
         private static String Intptr_to_String(IntPtr IntPtrarray, int arraysize)
         {
-            string PidBlockxml = "";
+            string result = "";
             try
             {
-                byte[] str = new byte[arraysize];
-                Marshal.Copy(IntPtrarray, str, 0, arraysize);
-                PidBlockxml = System.Text.Encoding.Default.GetString(str);
+                byte[] bytes = new byte[arraysize];
+                Marshal.Copy(IntPtrarray, bytes, 0, arraysize);
+                result = System.Text.Encoding.Default.GetString(bytes);
             }
             catch (Exception Ex)
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
             }
-            return PidBlockxml;
+            return result;
         }
 
         /// <summary>

@@ -89,17 +89,17 @@ namespace galvevik.device.reg.aadhaar.communication
                     // proxy.
                     string ProxySetting = galvevik.loger.GetSetting.gnps("25962");
                     var cnt = ProxySetting.Split(',').Length;
-                    if (!string.IsNullOrEmpty(ProxySetting.Split(',')[0].ToString().Trim()))
+                    if (!string.IsNullOrEmpty(ProxySetting.Split(',')[0].Trim()))
                     {
 
-                        WebProxy p = new WebProxy(ProxySetting.Split(',')[0].ToString().Trim(), false);
+                        WebProxy p = new WebProxy(ProxySetting.Split(',')[0].Trim(), false);
 
                         client.Proxy = p;
                         // Credentials are applied only when there are exactly three parts, so a
                         // value with two or four parts gets a proxy with no credentials.
                         if (cnt == 3)
                         {
-                            p.Credentials = new NetworkCredential(ProxySetting.Split(',')[1].ToString().Trim(), ProxySetting.Split(',')[2].ToString().Trim());
+                            p.Credentials = new NetworkCredential(ProxySetting.Split(',')[1].Trim(), ProxySetting.Split(',')[2].Trim());
                         }
                     }
                 }
@@ -155,15 +155,15 @@ namespace galvevik.device.reg.aadhaar.communication
                 {
                     string ProxySetting = galvevik.loger.GetSetting.gnps("25962");
                     var cnt = ProxySetting.Split(',').Length;
-                    if (!string.IsNullOrEmpty(ProxySetting.Split(',')[0].ToString().Trim()))
+                    if (!string.IsNullOrEmpty(ProxySetting.Split(',')[0].Trim()))
                     {
 
-                        WebProxy p = new WebProxy(ProxySetting.Split(',')[0].ToString().Trim(), false);
+                        WebProxy p = new WebProxy(ProxySetting.Split(',')[0].Trim(), false);
 
                         client.Proxy = p;
                         if (cnt == 3)
                         {
-                            p.Credentials = new NetworkCredential(ProxySetting.Split(',')[1].ToString().Trim(), ProxySetting.Split(',')[2].ToString().Trim());
+                            p.Credentials = new NetworkCredential(ProxySetting.Split(',')[1].Trim(), ProxySetting.Split(',')[2].Trim());
                         }
                     }
                 }

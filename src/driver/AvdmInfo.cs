@@ -16,7 +16,7 @@ namespace galvevik.device.reg.aadhaar.driver
         /// <summary>
         /// Gets the assembly name
         /// </summary>
-        public static  string ApplicationName => Assembly.GetAssembly(typeof(AvdmInfo)).GetName().Name.ToString();
+        public static  string ApplicationName => Assembly.GetAssembly(typeof(AvdmInfo)).GetName().Name;
 
         /// <summary>
         /// Gets assembly title

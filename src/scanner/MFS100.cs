@@ -50,10 +50,6 @@ namespace galvevik.device.reg.aadhaar.scanner
         public MFS100()
         {
             UnLockKey = "";
-            try
-            {
-            }
-            catch (Exception ex) { }
             deviceInfo = new DeviceInfo();
             myevent = new AutoResetEvent(false);
             StartDetectionAddMFS100();
@@ -228,7 +224,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                     {
                         if (i < _rawSize)
                         {
-                            Marshal.WriteByte(FinalFrame, i, (byte)0);
+                            Marshal.WriteByte(FinalFrame, i, 0);
                         }
                         pal.Entries[i] = Color.FromArgb(255, i, i, i);
                     }
@@ -338,7 +334,7 @@ namespace galvevik.device.reg.aadhaar.scanner
                     {
                         if (i < _rawSize)
                         {
-                            Marshal.WriteByte(FinalFrame, i, (byte)0);
+                            Marshal.WriteByte(FinalFrame, i, 0);
                         }
                         pal.Entries[i] = Color.FromArgb(255, i, i, i);
                     }
@@ -399,12 +395,10 @@ namespace galvevik.device.reg.aadhaar.scanner
                     return MFS100Exception.MFS100_E_INVALIDPARAM;
                 }
                 var dcptr = Marshal.AllocHGlobal(37);
-                var _dc = dc;
-                var dcmyByte = new Byte[36];
-                dcmyByte = Encoding.Default.GetBytes(_dc);
+                var dcBytes = Encoding.Default.GetBytes(dc);
                 // Exactly 36 bytes are copied from the untrimmed string into a 37-byte buffer.
                 // Surrounding whitespace would therefore shift the copied characters.
-                Marshal.Copy(dcmyByte, 0, dcptr, 36);
+                Marshal.Copy(dcBytes, 0, dcptr, 36);
                 status = NativeMethods.MFS100R0SetRegParam(dcptr, level);
                 Marshal.FreeHGlobal(dcptr);
                 return status;
@@ -559,7 +553,6 @@ namespace galvevik.device.reg.aadhaar.scanner
             int AnsiTemplateLen = 0;
             int nfiq = 0;
             int quality = 0;
-            int nDetectfinger = 0;
             // These buffers are allocated per call and always freed in the finally block. 1566
             // bytes is the template capacity offered to the native call.
             ptrIsoTemplate = Marshal.AllocHGlobal(1566);
@@ -699,11 +692,9 @@ namespace galvevik.device.reg.aadhaar.scanner
                 encHmacBytes = null;
                 encSkeyBytes = null;
                 ci = null;
-                byte[] AuthKey;
-                string appid="0";
-                AuthKey = null;
                 // The auth key is always empty here, so a 1-byte buffer is passed with length 0.
-                if (AuthKey == null) { AuthKey = new byte[0]; }
+                byte[] AuthKey = new byte[0];
+                string appid="0";
                 ptrAuthKey = Marshal.AllocHGlobal(AuthKey.Length + 1);
                 Marshal.Copy(AuthKey, 0, ptrAuthKey, AuthKey.Length);
                 if (!string.IsNullOrEmpty(appid))
@@ -806,10 +797,9 @@ namespace galvevik.device.reg.aadhaar.scanner
                 int SkeyLen = 0;
                 int HmacLen = 0;
                 int PidLen = 0;
-                int nDetectfinger = 0;
                 // Finger detection is always requested here, in addition to the Detect_Finger
                 // argument.
-                nDetectfinger = 1;
+                int nDetectfinger = 1;
                 var retValue = NativeMethods.MFS100L0AutoCapture(
                                         Timeout,
                                         NoofFingers,
@@ -1219,7 +1209,6 @@ namespace galvevik.device.reg.aadhaar.scanner
             {
                 if (_ShowPreview)
                 {
-                    byte[] rawimage = new byte[_rawSize + 1078];
                     Bitmap img = new Bitmap(deviceInfo.Width, deviceInfo.Height,
                         deviceInfo.Width,
                         PixelFormat.Format8bppIndexed, _intrawData);
@@ -1318,9 +1307,6 @@ namespace galvevik.device.reg.aadhaar.scanner
                                 // return.
                                 stop = true;
                                 status = NativeMethods.MFS100StopXcan();
-                                if (status == 0)
-                                {
-                                }
                                 // The frame is copied into the managed rawdata buffer and then
                                 // into the locked bitmap bits. The bitmap is the single instance
                                 // created at init, so every capture and preview shares and

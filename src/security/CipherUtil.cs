@@ -222,9 +222,7 @@ namespace galvevik.device.reg.aadhaar.security
                 certificateGenerator.SetIssuerDN(issuerDN);
                 certificateGenerator.SetSubjectDN(subjectDN);
 
-                DateTime dt = System.Convert.ToDateTime(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"));
-
-                DateTime validFrom = dt;
+                DateTime validFrom = System.Convert.ToDateTime(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"));
                 DateTime validTo = validFrom.AddMinutes(validMinutes);
 
                 certificateGenerator.SetNotBefore(validFrom);
@@ -248,7 +246,6 @@ namespace galvevik.device.reg.aadhaar.security
 
 
                 PrivateKeyInfo info = PrivateKeyInfoFactory.CreatePrivateKeyInfo(issuerKeyPair.Private);
-                X509Certificate2 x509alias = new X509Certificate2(cert.GetEncoded());
 
                 Asn1Sequence seq = (Asn1Sequence)Asn1Object.FromByteArray(info.PrivateKey.GetDerEncoded());
                 if (seq.Count != 9)
@@ -273,7 +270,7 @@ namespace galvevik.device.reg.aadhaar.security
                 MemoryStream pfxStream = new MemoryStream();
                 string pfxPassword = General.GetRandomKey(16);
                 pkcs12Store.Save(pfxStream, pfxPassword.ToCharArray(), random);
-                x509alias = new X509Certificate2(pfxStream.ToArray(), pfxPassword, X509KeyStorageFlags.Exportable);
+                X509Certificate2 x509alias = new X509Certificate2(pfxStream.ToArray(), pfxPassword, X509KeyStorageFlags.Exportable);
                 RSACryptoServiceProvider rsaProvider = (RSACryptoServiceProvider)x509alias.PrivateKey;
 
                 MemoryStream memStr = new MemoryStream();

@@ -138,13 +138,11 @@ namespace galvevik.device.reg.aadhaar.security
         }
 
         /// <summary>
-        /// The native call fills PubCert directly. The 200000-byte block allocated here is freed in
-        /// the finally block.
+        /// The native call fills PubCert directly.
         /// </summary>
         public static int GetPubKey(ref string PubCert)
         {
             int retVal = -100;
-            IntPtr publicKey = Marshal.AllocHGlobal(200000);
             try
             {
                 retVal = NativeMethods.GetPubKey(ref PubCert);
@@ -153,14 +151,6 @@ namespace galvevik.device.reg.aadhaar.security
             {
                 loger.LogWriter.Write_GALVEVIK_RDService(string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name) + ".ex: " + Ex.ToString());
                 return MFS100Exception.MFS100_E_UNHANDLEDEXCEPTION;
-            }
-            finally
-            {
-                if (publicKey != IntPtr.Zero)
-                {
-                    Marshal.FreeHGlobal(publicKey);
-                    publicKey = IntPtr.Zero;
-                }
             }
             return retVal;
         }
@@ -178,7 +168,7 @@ namespace galvevik.device.reg.aadhaar.security
             }
             catch (Exception Ex)
             {
-                MessageBox.Show(Ex.Message.ToString());
+                MessageBox.Show(Ex.Message);
 
             }
             return retVal;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.IO;
 using System.Net.Security;
-using System.Net.Security;
 using System.Security.Authentication;
 using System.Text;
 using System.Timers;
@@ -21,7 +20,7 @@ namespace galvevik.device.reg.aadhaar.service
         public string http_url = "";
         public string http_protocol_versionstring = "";
         Hashtable httpHeaders = new Hashtable(StringComparer.OrdinalIgnoreCase);
-        string verb_protocool_versionstring = "HTTP/1.1";
+        string verb_protocol_versionstring = "HTTP/1.1";
 
         const int BUF_SIZE = 4096;
         private TcpClient socket;
@@ -40,21 +39,19 @@ namespace galvevik.device.reg.aadhaar.service
         {
             this.socket = s;
             this.httpsServer = srv;
-            string[] VERBSLocal = new string[3]
+            this.VERBS = new string[3]
             {
                  httpVERBS.RDSERVICE.ToString(),
                  httpVERBS.DEVICEINFO.ToString(),
                  httpVERBS.CAPTURE.ToString()
             };
-            this.VERBS = VERBSLocal;
-            string[] URLSLocal = new string[4]
+            this.URLS = new string[4]
             {
                 "*",
                 "/",
                 "/rd/info",
                 "/rd/capture"
             };
-            this.URLS = URLSLocal;
         }
 
         private string streamReadLine(Stream inputStream)
@@ -158,7 +155,7 @@ namespace galvevik.device.reg.aadhaar.service
                     handlePreFlightRequest();
                     returnValue = 2;
                 }
-                else if (VERBS.Contains(http_method) && URLS.Contains(http_url) && http_protocol_versionstring == verb_protocool_versionstring)
+                else if (VERBS.Contains(http_method) && URLS.Contains(http_url) && http_protocol_versionstring == verb_protocol_versionstring)
                 {
                     returnValue = 0;
                 }

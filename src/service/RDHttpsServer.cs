@@ -74,8 +74,7 @@ namespace galvevik.device.reg.aadhaar.service
                         {
                             string xmlStringbase = inputData.ReadToEnd();
                             XElement xe = XElement.Parse(xmlStringbase);
-                            XElement contentForJasonConvert = xe;
-                            string jsonText = Newtonsoft.Json.JsonConvert.SerializeXNode(contentForJasonConvert,Newtonsoft.Json.Formatting.Indented, true);
+                            string jsonText = Newtonsoft.Json.JsonConvert.SerializeXNode(xe,Newtonsoft.Json.Formatting.Indented, true);
                             options = (PidOptions)(Newtonsoft.Json.JsonConvert.DeserializeObject(jsonText, typeof(PidOptions)));
                         }
                         catch (Exception e)

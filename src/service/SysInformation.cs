@@ -101,12 +101,12 @@ namespace galvevik.device.reg.aadhaar.service
                 }
 
                 CurrentMemory = data.m_CurrentMemory.ToString().Trim();
-                IPAddress = data.m_IPAddress.ToString().Trim();
-                MacAddress = data.m_MacAddress.ToString().Trim();
-                OSBit = data.m_OSBit.ToString().Trim();
-                OSName = data.m_OSName.ToString().Trim();
-                OSVersion = data.m_OSVersion.ToString().Trim();
-                SysUpTime = data.m_SystemStartup.ToString().Trim();
+                IPAddress = data.m_IPAddress.Trim();
+                MacAddress = data.m_MacAddress.Trim();
+                OSBit = data.m_OSBit.Trim();
+                OSName = data.m_OSName.Trim();
+                OSVersion = data.m_OSVersion.Trim();
+                SysUpTime = data.m_SystemStartup.Trim();
 
                 os = _os == "" ? OSName : _os.Trim();
                 osVer = _osVer == "" ? OSVersion : _osVer.Trim();
@@ -119,7 +119,6 @@ namespace galvevik.device.reg.aadhaar.service
                 other = "MachineName: ";
                 other = other + ", SysUpTime: " + SysUpTime;
                 other = other + ", Processor: NA";
-                Int64 nCurrentMemory = Environment.WorkingSet;
                 other = other + ", CurrentMemory: " + CurrentMemory + " MB";
             }
             catch (Exception e)
@@ -890,7 +889,6 @@ namespace galvevik.device.reg.aadhaar.service
                     else
                     {
                         ErrorCode = FrameworkErrors.MFS100R_E_ServiceError;
-                        ErrorMsg = ErrorMsg;
                     }
                     return;
                 }
